@@ -683,7 +683,7 @@ namespace Calbelia.Pen.Synchronizer
 				// extract path, dir and filename
 				System.IO.FileInfo fi = new System.IO.FileInfo(OriginPath);
 
-				Dir = fi.DirectoryName + "\\";
+				Dir = fi.DirectoryName + System.IO.Path.DirectorySeparatorChar;
 
 				// if the existing document is already in the root directory -> save it in place
 				if (Dir == m_MyPenDocPath)
