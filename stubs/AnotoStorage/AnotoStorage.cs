@@ -388,25 +388,34 @@ namespace AnotoStorage
 	public class PenStrokeClass : IPenStroke
 	{
 		protected XmlElement m_Stroke;
+		protected float[] m_X;
+		protected float[] m_Y;
+		protected byte[] m_Force;
 
+		/// <summary>
+		/// Reads the points once: the Synchronizer reads them point by point
+		/// </summary>
 		public PenStrokeClass(XmlElement Stroke)
 		{
 			m_Stroke = Stroke;
+			m_X = (float[]) Values("x", typeof(float));
+			m_Y = (float[]) Values("y", typeof(float));
+			m_Force = (byte[]) Values("force", typeof(byte));
 		}
 
 		public float[] x
 		{
-			get { return (float[]) Values("x", typeof(float)); }
+			get { return m_X; }
 		}
 
 		public float[] y
 		{
-			get { return (float[]) Values("y", typeof(float)); }
+			get { return m_Y; }
 		}
 
 		public byte[] force
 		{
-			get { return (byte[]) Values("force", typeof(byte)); }
+			get { return m_Force; }
 		}
 
 		public int duration
