@@ -79,15 +79,20 @@ namespace AnotoStorage
 	{
 		static public string Folder
 		{
-			get
+			get { return SettingFolder("ANOTO_STORAGE", "AnotoStorage"); }
+		}
+
+		/// <summary>
+		/// The folder an environment variable names, by default the application data folder's Name
+		/// </summary>
+		static public string SettingFolder(string Variable, string Name)
+		{
+			string Result = Environment.GetEnvironmentVariable(Variable);
+			if (Result == null || Result == "")
 			{
-				string Result = Environment.GetEnvironmentVariable("ANOTO_STORAGE");
-				if (Result == null || Result == "")
-				{
-					Result = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "AnotoStorage");
-				}
-				return Result;
+				Result = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Name);
 			}
+			return Result;
 		}
 
 		public IPen getPen(string penId)

@@ -92,15 +92,7 @@ namespace LplsLib
 
 		static public string CradleFolder
 		{
-			get
-			{
-				string Result = Environment.GetEnvironmentVariable("ANOTO_CRADLE");
-				if (Result == null || Result == "")
-				{
-					Result = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "AnotoCradle");
-				}
-				return Result;
-			}
+			get { return AnotoStorage.StrokeStorageClass.SettingFolder("ANOTO_CRADLE", "AnotoCradle"); }
 		}
 
 		/// <summary>
