@@ -1,4 +1,5 @@
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Microsoft.Win32;
 using Xunit;
@@ -72,6 +73,9 @@ namespace Calbelia.Pen.Synchronizer.Tests
 			RecordingPen Pen = Dock("AJX-KNOWN");
 			Assert.True(Pen.Synced);
 			Assert.True(Pen.WitnessWasThere);
+			// the thread that waits for pens lets the program end
+			Thread Server = (Thread) typeof(LDockingDirector).GetField("m_serverThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s_Docking);
+			Assert.True(Server.IsBackground);
 		}
 
 		[Fact]

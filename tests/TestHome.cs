@@ -31,7 +31,7 @@ namespace Calbelia.Pen.Synchronizer.Tests
 			}
 			MyPenDocuments = LRegManager.GetSpecialFolderPath(LRegManager.SpecialFolderPathEnum.MyPenDocuments);
 			Directory.CreateDirectory(MyPenDocuments);
-			Directory.CreateDirectory(LRegManager.GetSpecialFolderPath(LRegManager.SpecialFolderPathEnum.UserTraining));
+			// no training folder: the Synchronizer starts without one
 		}
 
 		/// <summary>

@@ -88,7 +88,8 @@ namespace Calbelia.Pen.Synchronizer
 			AddDocumentFromDir(m_MyPenDocPath);
 
 			// Add the UserTraining directory
-			AddDocumentFromDir(LRegManager.GetSpecialFolderPath(LRegManager.SpecialFolderPathEnum.UserTraining));
+			if ( System.IO.Directory.Exists(LRegManager.GetSpecialFolderPath(LRegManager.SpecialFolderPathEnum.UserTraining)) )
+				AddDocumentFromDir(LRegManager.GetSpecialFolderPath(LRegManager.SpecialFolderPathEnum.UserTraining));
 			
 			// Parse the child directories of the PenManager directory
 			string[] DirList = Directory.GetDirectories(m_MyPenDocPath);

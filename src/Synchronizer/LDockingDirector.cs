@@ -22,6 +22,7 @@ namespace Calbelia.Pen.Synchronizer
             m_UIManager = LUIManager.GetInstance();
 			 m_serverThread = new Thread(new ThreadStart(this.Run));
 			m_serverThread.Name = "ServerThread";
+			m_serverThread.IsBackground = true;
 			m_serverThread.Start();
             try
             {
