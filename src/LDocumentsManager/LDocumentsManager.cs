@@ -258,7 +258,7 @@ namespace Calbelia.Pen.Synchronizer
 
 
 			// create the DocList
-			string[] DocList = new string[(uint)nodes.Count];
+			string[] DocList = new string[nodes.Count];
 
 			foreach(XmlNode node in nodes)
 			{

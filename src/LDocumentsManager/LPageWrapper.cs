@@ -42,7 +42,7 @@ namespace Calbelia.Pen.Synchronizer
 			Doc.Paper.CopyNumber = m_Page.copyNumber;
 			
 			// set custom attributes 
-			foreach (string att in (Array)m_Page.attributeList)
+			foreach (string att in m_Page.attributeList)
 			{
 				Doc.Paper.AddCustomAttribute(att, m_Page.getAttribute(att));
 			}

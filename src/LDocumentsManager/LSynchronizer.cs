@@ -58,8 +58,7 @@ namespace Calbelia.Pen.Synchronizer
 							{
 								string address = stackpage.pageAddress + "#" + stackpage.copyNumber.ToString();
 								// RetieveLastStackPage
-								IPen pen = m_Pen;
-								IStacks stacks = pen.getStacks(address, 0);
+								IStacks stacks = m_Pen.getStacks(address, 0);
 								IStack stack2 = (IStack) stacks.Item(1);
 
 								page = stack2.getPage(stackpage.copyNumber);
@@ -87,7 +86,7 @@ namespace Calbelia.Pen.Synchronizer
 
 			PenDoc = new LDocument();
 			// create a copy to work with the constraint (passing an object as by val)
-			object CurrentPenDoc = (object) PenDoc;
+			object CurrentPenDoc = PenDoc;
 
 
 			// Build all the LDocument recursively

@@ -42,8 +42,8 @@ namespace Calbelia.Pen.Synchronizer
 			if (m_noPad && m_Area.type == "drawing")
 			{			
 				PenDoc.Paper.Areas.Add( m_Area.name, m_Area.penStrokes.bounds.top, m_Area.penStrokes.bounds.left, m_Area.penStrokes.bounds.width, m_Area.penStrokes.bounds.height, m_Area.type);
-				m_xShift = -(float)(m_Area.penStrokes.bounds.left);
-				m_yShift = -(float)(m_Area.penStrokes.bounds.top);
+				m_xShift = -m_Area.penStrokes.bounds.left;
+				m_yShift = -m_Area.penStrokes.bounds.top;
 			}
 			else
 			{
@@ -52,9 +52,9 @@ namespace Calbelia.Pen.Synchronizer
 				m_yShift = 0;
 			}
 
-			foreach( object attr in m_Area.attributeList)
+			foreach( String attr in m_Area.attributeList)
 			{
-				PenDoc.Paper.Areas.Area( m_Area.name ).AddCustomAttribute( (String)attr, m_Area.getAttribute( (String)attr ) );
+				PenDoc.Paper.Areas.Area( m_Area.name ).AddCustomAttribute( attr, m_Area.getAttribute( attr ) );
 			}
 
 
@@ -94,16 +94,16 @@ namespace Calbelia.Pen.Synchronizer
 				{
 					for( int i=0 ; i<Nb ; ++i)
 					{
-						X[i] = ((float)Stroke.x.GetValue(i)) + m_xShift;
-						Y[i] = (float)Stroke.y.GetValue(i) + m_yShift;
-						F[i] = Convert.ToByte(Stroke.force.GetValue(i));
+						X[i] = Stroke.x[i] + m_xShift;
+						Y[i] = Stroke.y[i] + m_yShift;
+						F[i] = Stroke.force[i];
 					}
 				}
 
 				AreaWriter.AddStroke( Stroke.duration, Stroke.startSecond, Stroke.startMillisecond, X, Y, F );
 
 				// date of the last point
-				Time = Convert.ToDecimal(Stroke.startSecond)+Convert.ToDecimal(Stroke.startMillisecond)/(Decimal)1000;
+				Time = Convert.ToDecimal(Stroke.startSecond)+Convert.ToDecimal(Stroke.startMillisecond)/1000;
 				if ((Time < Begin) || (Begin == 0))
 				{
 					Begin = Time;
