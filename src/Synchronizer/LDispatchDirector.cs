@@ -106,7 +106,7 @@ namespace Calbelia.Pen.Synchronizer
 				// now Proaction
 				try
 				{
-                    string commandLine = ((int)RuleConst.ProcessActionMode).ToString(LResManager.InternalFormat) + " " + ((int)RuleConst.ActionEnum.OpenPenDocumentAsFlow).ToString(LResManager.InternalFormat);
+                    string commandLine = RuleConst.ProcessActionMode.ToString(LResManager.InternalFormat) + " " + ((int)RuleConst.ActionEnum.OpenPenDocumentAsFlow).ToString(LResManager.InternalFormat);
 					foreach(string file in listOfFiles)
 					{
 						commandLine += " \"" + file + "\"";
@@ -135,9 +135,9 @@ namespace Calbelia.Pen.Synchronizer
 					try
 					{
 						IntPtr UpdateWnd  = UpdateProcess.MainWindowHandle;
-						if (UpdateWnd != (IntPtr)0)
+						if (UpdateWnd != IntPtr.Zero)
 						{
-							Win32.PostMessage(UpdateWnd, 0x8001, (IntPtr)0, (IntPtr)0);
+							Win32.PostMessage(UpdateWnd, 0x8001, IntPtr.Zero, IntPtr.Zero);
 						}
 					}
 					catch
