@@ -16,7 +16,7 @@ namespace Calbelia.Pen.Synchronizer
 		{
 		}
 
-		#region ILplsNotify Members
+		#region ILocalApplication Members
 
 		void StorageHandlerLib.ILocalApplication.Notify(string PenId, string service, object addresses, int SyncId)
 		{

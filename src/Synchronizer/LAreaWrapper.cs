@@ -75,7 +75,7 @@ namespace Calbelia.Pen.Synchronizer
 			decimal Time = 0;
 			decimal Begin = 0;
 			decimal End = 0;
-			DateTime		B = new DateTime(1970,1,1,0,0,0);
+			DateTime		BeginDate = new DateTime(1970,1,1,0,0,0);
 			while (Iter.MoveNext())
 			{
 				IPenStroke Stroke = (IPenStroke)Iter.Current;
@@ -120,13 +120,13 @@ namespace Calbelia.Pen.Synchronizer
 			PenDoc.Paper.Areas.Area( m_Area.name ).Last = End;
 
 			// compute beginning of the serie
-			TimeSpan	B2 = new TimeSpan(0,0,0, Convert.ToInt32(Begin, LResManager.InternalFormat) );
-			B += B2;
-			B = System.TimeZone.CurrentTimeZone.ToLocalTime(B);
+			TimeSpan	Elapsed = new TimeSpan(0,0,0, Convert.ToInt32(Begin, LResManager.InternalFormat) );
+			BeginDate += Elapsed;
+			BeginDate = System.TimeZone.CurrentTimeZone.ToLocalTime(BeginDate);
 			
-			if ((PenDoc.History.Created > B) || (PenDoc.History.Created == DateTime.MinValue))
+			if ((PenDoc.History.Created > BeginDate) || (PenDoc.History.Created == DateTime.MinValue))
 			{
-				PenDoc.History.Created = B;
+				PenDoc.History.Created = BeginDate;
 			}
 
 			return 0;

@@ -94,8 +94,8 @@ namespace Calbelia.Pen.Synchronizer
 
 				foreach(string file in listOfFiles)
 				{
-					LDocument pad = new LDocument(file);
-					if(pad.EditableEmbeddedTags.Done)
+					LDocument doc = new LDocument(file);
+					if(doc.EditableEmbeddedTags.Done)
 					{
 						numAttachedFiles++;
 					}

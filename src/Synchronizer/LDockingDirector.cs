@@ -148,9 +148,9 @@ namespace Calbelia.Pen.Synchronizer
 			}
 
 			PenManagerClass PenManager = new PenManagerClass();
-			int Launch = 0;
-			LRegManager.GetValue(LRegManager.RegEnum.VersioningRole, ref Launch, true);
-			PenManager.Role=Launch;
+			int Role = 0;
+			LRegManager.GetValue(LRegManager.RegEnum.VersioningRole, ref Role, true);
+			PenManager.Role=Role;
 
 			int AC = LRegManager.AtConnection();
 			switch (AC)
