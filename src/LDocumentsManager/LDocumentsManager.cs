@@ -215,7 +215,7 @@ namespace Calbelia.Pen.Synchronizer
 				DocXml = DocXml + "<PenId>" + PenId + "</PenId>";
 				DocXml = DocXml + "<BookNumber>" + BookNumber + "</BookNumber>";
 				DocXml = DocXml + "<IOLocalGUID>" + IOLocalGUID + "</IOLocalGUID>";
-				DocXml += "<Version>+version+</Version>";
+				DocXml += "<Version>" + Version + "</Version>";
 
 				// add the document node to the list
 				DocElement = m_List.CreateElement("Document");
